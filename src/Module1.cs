@@ -39,7 +39,7 @@ namespace requireAdministrator
                 {
                     // Only applications that already have an Addins subkey are chosen; others are
                     // skipped rather than created.
-                    if (Office.OpenSubKey(Component).GetSubKeyNames().Contains("Addins"))
+                    if (Office.OpenSubKey(Component).GetSubKeyNames().Contains("Addins", StringComparer.OrdinalIgnoreCase))
                         Components.Add(Component);
                 }
                 foreach (string Component in Components)
