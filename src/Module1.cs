@@ -39,8 +39,9 @@ namespace requireAdministrator
                 {
                     // Only applications that already have an Addins subkey are chosen; others are
                     // skipped rather than created.
-                    if (Office.OpenSubKey(Component).GetSubKeyNames().Contains("Addins", StringComparer.OrdinalIgnoreCase))
-                        Components.Add(Component);
+                    using (RegistryKey Application = Office.OpenSubKey(Component))
+                        if (Application.GetSubKeyNames().Contains("Addins", StringComparer.OrdinalIgnoreCase))
+                            Components.Add(Component);
                 }
                 foreach (string Component in Components)
                 {
@@ -51,7 +52,10 @@ namespace requireAdministrator
                     Connect.SetValue("Description", "RibbonTestforOffice", RegistryValueKind.String);
                     // 3 loads the add-in at startup and marks it loaded.
                     Connect.SetValue("LoadBehavior", 3, RegistryValueKind.DWord);
+                    Connect.Close();
+                    Addins.Close();
                 }
+                Office.Close();
                 Console.WriteLine("配置完成，3s后自动退出。");
                 Thread.Sleep(3000);
 
