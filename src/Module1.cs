@@ -29,9 +29,9 @@ namespace requireAdministrator
                 // Each bitness is registered only if its RegAsm exists, so a 32-bit-only machine
                 // skips the 64-bit step without error; Shell waits for each to finish.
                 if (File.Exists(@"C:\Windows\Microsoft.NET\Framework\v4.0.30319\RegAsm.exe"))
-                    Interaction.Shell(@"C:\Windows\Microsoft.NET\Framework\v4.0.30319\RegAsm.exe /codebase """ + @Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RibbonTestforOffice.dll") + "\"", AppWinStyle.NormalFocus, true);
+                    Interaction.Shell(@"C:\Windows\Microsoft.NET\Framework\v4.0.30319\RegAsm.exe /codebase """ + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RibbonTestforOffice.dll") + "\"", AppWinStyle.NormalFocus, true);
                 if (File.Exists(@"C:\Windows\Microsoft.NET\Framework64\v4.0.30319\RegAsm.exe"))
-                    Interaction.Shell(@"C:\Windows\Microsoft.NET\Framework64\v4.0.30319\RegAsm.exe /codebase """ + @Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RibbonTestforOffice.dll") + "\"", AppWinStyle.NormalFocus, true);
+                    Interaction.Shell(@"C:\Windows\Microsoft.NET\Framework64\v4.0.30319\RegAsm.exe /codebase """ + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RibbonTestforOffice.dll") + "\"", AppWinStyle.NormalFocus, true);
                 Console.WriteLine("创建COMAddin中...");
                 Components = new List<string>();
                 Office = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\");
